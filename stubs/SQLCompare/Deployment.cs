@@ -41,7 +41,7 @@ public class Work(string isolationLevel)
 
     public void BuildFromDifferences(IEnumerable<Difference> differences, Options options, bool inTransaction)
     {
-        _selected.AddRange(differences.Where(x => x.Type != DifferenceType.Equal));
+        _selected.AddRange(differences);
         _options = options;
         _inTransaction = inTransaction;
     }
@@ -53,8 +53,9 @@ public class Work(string isolationLevel)
     public void SetImplicitlySelectedDifferences(IEnumerable<Difference>? implicitlySelected)
     {
         _selected.AddRange(implicitlySelected ?? []);
-        var drops = _selected.Select(x => x.ObjectIn2).OfType<IDatabaseObject>().OrderByDescending(x => x.ObjectType).ToList();
-        var creates = _selected.Select(x => x.ObjectIn1).OfType<IDatabaseObject>().OrderBy(x => x.ObjectType);
+        var changes = _selected.Where(x => x.Type != DifferenceType.Equal).ToList();
+        var drops = changes.Select(x => x.ObjectIn2).OfType<IDatabaseObject>().OrderByDescending(x => x.ObjectType).ToList();
+        var creates = changes.Select(x => x.ObjectIn1).OfType<IDatabaseObject>().OrderBy(x => x.ObjectType);
 
         _warnings.Clear();
         _warnings.AddRange(drops.Where(x => x.ObjectType == ObjectType.Table).Select(x => new DeploymentMessage(
