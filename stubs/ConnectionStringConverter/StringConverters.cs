@@ -33,8 +33,8 @@ public class JdbcSqlServerConnectionStringConverter
 
         foreach (var property in parts.Skip(1).Where(x => x.Trim() != ""))
         {
-            var key = property.Split('=', 2)[0].Trim();
-            var value = property[(property.IndexOf('=') + 1)..].Trim();
+            var pair = property.Split('=', 2);
+            var (key, value) = (pair[0].Trim(), pair.ElementAtOrDefault(1)?.Trim() ?? "");
             switch (key.ToLowerInvariant())
             {
                 case "databasename": connection.DatabaseName = value; break;
