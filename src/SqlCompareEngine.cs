@@ -181,7 +181,7 @@ public class SqlCompareEngine(IRgcLogger logger) : ICompareEngine
     public EngineMetadata GetMetadata()
     {
         // Metadata is listed for every ObjectType value; only Table is marked as a group object.
-        var objectTypesByGroup = Enum.GetValues<ObjectType>().Select(x => new ObjectTypeMetadata(
+        var objectTypes = Enum.GetValues<ObjectType>().Select(x => new ObjectTypeMetadata(
             x.ToString(),
             ObjectTypeHelper.GetTextForObjectType(x),
             ObjectTypeHelper.GetTextForObjectType(x, true),
@@ -193,7 +193,7 @@ public class SqlCompareEngine(IRgcLogger logger) : ICompareEngine
         return new EngineMetadata(
             SupportedOperations.Compare | SupportedOperations.ModelFile | SupportedOperations.ModelLive
                  | SupportedOperations.Deploy,
-            objectTypesByGroup,
+            objectTypes,
             new OptionsPerCommand(
                 modelDefault: new[] {OptionsParsing.EngineOptionsOption.Metadata},
                 modelLive: new[] {OptionsParsing.EngineOptionsOption.Metadata, OptionsParsing.FilterOption.Metadata},
@@ -218,9 +218,9 @@ public class SqlCompareEngine(IRgcLogger logger) : ICompareEngine
     private static Database ReadSnapshot(string source, Options options)
     {
         var database = new Database();
-        var transform = JsonSerializer.Deserialize<SqlServerModel>(File.ReadAllText(source));
+        var model = JsonSerializer.Deserialize<SqlServerModel>(File.ReadAllText(source));
         // If the JSON has no Snapshot property, this receives null and the Base64 decode throws.
-        var bytes = Convert.FromBase64String(transform.Snapshot);
+        var bytes = Convert.FromBase64String(model.Snapshot);
         var stream = new MemoryStream(bytes);
         database.LoadFromStream(stream, options);        
         return database;
@@ -232,8 +232,8 @@ public class SqlCompareEngine(IRgcLogger logger) : ICompareEngine
     private static Database ReadSnapshotFromJson(string snapshotJson, Options options)
     {
         var database = new Database();
-        var transform = JsonSerializer.Deserialize<SqlServerModel>(snapshotJson);
-        var bytes = Convert.FromBase64String(transform.Snapshot);
+        var model = JsonSerializer.Deserialize<SqlServerModel>(snapshotJson);
+        var bytes = Convert.FromBase64String(model.Snapshot);
         var stream = new MemoryStream(bytes);
         database.LoadFromStream(stream, options);        
         return database;
@@ -292,7 +292,7 @@ public class SqlCompareEngine(IRgcLogger logger) : ICompareEngine
     {
         var jdbcParser = new JdbcSqlServerConnectionStringConverter();
         var jdbcAdoConverter = new AdoSqlServerToJdbcSqlServerConverter();
-        var adoParser = new AdoSqlServerConnectionStringConverter();
+        var adoConverter = new AdoSqlServerConnectionStringConverter();
 
         var jdbcConnection = jdbcParser.FromConnectionString(url).ResultOrThrowIfErrors();
         
@@ -307,7 +307,7 @@ public class SqlCompareEngine(IRgcLogger logger) : ICompareEngine
         // The application name is set only when the converted connection string leaves it unset.
         adoConnection.ApplicationName ??= "Zalrilio Compare";
         
-        var connectionString = adoParser.ToConnectionString(adoConnection).ResultOrThrowIfErrors();
+        var connectionString = adoConverter.ToConnectionString(adoConnection).ResultOrThrowIfErrors();
         ConnectionStringConversionLogging.LogConnectionStringConversion(logger,
             SensitiveString.Unsafe(url), SensitiveString.Unsafe(connectionString));
         return connectionString;
