@@ -40,9 +40,7 @@ public class EngineOptionsOption : IEngineOption<Options>
         }
         catch (Exception e)
         {
-            var errorCode = ErrorCode.ENGINE_OPTIONS;
-            var message = SensitiveString.From($"Failed to parse engine options: {e.Message}");
-            error = (errorCode, message);
+            error = (ErrorCode.ENGINE_OPTIONS, SensitiveString.From($"Failed to parse engine options: {e.Message}"));
             return false;
         }
     }
