@@ -10,7 +10,7 @@ using ZalriLio.GarvoRia.Shared.Reporting;
 namespace ZalriLio.GarvoRia.SqlCompareEngine.Tests;
 
 /// <summary>
-/// Each job through the engine, on the example's models: the source alone has the procedure
+/// Each operation of the engine, on the example's models: the source alone has the procedure
 /// GetCustomer and the column Customers.Email, the target alone the table AuditLog, and the view
 /// CustomerOrders differs only in white space.
 /// </summary>
